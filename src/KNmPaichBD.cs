@@ -75,6 +75,8 @@ namespace KNmPaichBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
             var factory = new ServiceWrapper<IKNmPaichWCF>(valueA, valueB);
             com = factory.Channel;
         }
@@ -115,12 +117,7 @@ namespace KNmPaichBD
             }
             catch (TimeoutException e)
             {
-                InicializaServer();
-                ret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (ret == null)
-                    ret = DBNull.Value;
-
-                return ret;
+                throw new COMException(e.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -332,13 +329,13 @@ namespace KNmPaichBD
             {
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException e)
             {
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (Exception e)
             {
@@ -551,11 +548,7 @@ namespace KNmPaichBD
             }
             catch (TimeoutException e)
             {
-                InicializaServer();
-                object[] datoIN = (object[])pDataIN;
-                int respuesta = com.EjecutarSQL(datoIN, out object[] pDataOUT_obj, out pStError);
-                pDataOUT = pDataOUT_obj;
-                return respuesta;
+                throw new COMException(e.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using KNmPaichBD;
@@ -29,6 +30,7 @@ namespace Tests
         {
             paich.Dispose();
             host.Close();
+            AppServer.Demora = 0;
         }
 
         private int Login(string usuario, out object datos, out string error)
@@ -39,6 +41,16 @@ namespace Tests
         private void Login(string usuario)
         {
             Assert.Equal(0, Login(usuario, out object datos, out string error));
+        }
+
+        /// <summary>
+        /// The server now answers after the client's call has timed out.
+        /// </summary>
+        private void ServidorLento()
+        {
+            var canal = (IContextChannel)typeof(KNmPaich).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(paich);
+            canal.OperationTimeout = TimeSpan.FromSeconds(1);
+            AppServer.Demora = 2000;
         }
 
         private void ReiniciarServidor()
@@ -84,6 +96,11 @@ namespace Tests
             parametros = "x";
             paich.AS_Execute("Escritura", "UPDATE", ref parametros, ref owner);
             Assert.Equal("x", paich.AS_GetParams("Escritura", ref owner));
+            ServidorLento();
+            Assert.Throws<COMException>(() => paich.AS_ApplyUpdates("Lenta", "una vez", 0, out errores, ref owner));
+            paich.Set_Appserver("localhost", Puerto.ToString());
+            Login("ana");
+            Assert.Equal(new object[] { "una vez" }, paich.AS_GetRecords("Lenta", -1, out cuantos, 0, "", ref parametros, ref owner));
         }
 
         [Fact]
@@ -143,6 +160,8 @@ namespace Tests
             Assert.Equal(new object[] { "07", "SELECT 1" }, salida);
             Assert.Equal(1, paich.EjecutarSQL(new object[] { "" }, out salida, out error));
             Assert.Equal("Sentencia SQL vacia", error);
+            ServidorLento();
+            Assert.Throws<COMException>(() => paich.EjecutarSQL(new object[] { "UPDATE" }, out salida, out error));
         }
 
         [Fact]
@@ -169,11 +188,13 @@ namespace Tests
         public void ReconnectsAndReplaysTheLogin()
         {
             Login("ana");
+            paich.AS_ApplyUpdates("Reconexion", "r", 0, out int errores, ref owner);
             ReiniciarServidor();
-            Assert.Equal(0, paich.EjecutarSQL(new object[] { "SELECT 2" }, out object salida, out string error));
-            Assert.Equal(1, Login("", out object datos, out error));
+            object parametros = DBNull.Value;
+            Assert.Equal(new object[] { "r" }, paich.AS_GetRecords("Reconexion", -1, out int cuantos, 0, "", ref parametros, ref owner));
+            Assert.Equal(1, Login("", out object datos, out string error));
             ReiniciarServidor();
-            var rechazo = Assert.Throws<COMException>(() => paich.EjecutarSQL(new object[] { "SELECT 3" }, out salida, out error));
+            var rechazo = Assert.Throws<COMException>(() => paich.AS_GetRecords("Reconexion", -1, out cuantos, 0, "", ref parametros, ref owner));
             Assert.Equal("Usuario vacio", rechazo.Message);
         }
 

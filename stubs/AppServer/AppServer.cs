@@ -23,6 +23,12 @@ namespace StandIn
         /// </summary>
         public static readonly List<string> Salidas = new List<string>();
 
+        /// <summary>
+        /// Milliseconds that AS_ApplyUpdates and EjecutarSQL wait after their work, before they
+        /// answer, as a slow server does.
+        /// </summary>
+        public static int Demora;
+
         private string usuario;
         private object empresa;
 
@@ -60,6 +66,7 @@ namespace StandIn
                     Registros[ProviderName] = new List<object>();
                 Registros[ProviderName].Add(Delta);
             }
+            Thread.Sleep(Demora);
             ErrorCount = 0;
             return null;
         }
@@ -192,6 +199,7 @@ namespace StandIn
             }
             pDataOUT = new object[] { empresa, sentencia };
             pStError = "";
+            Thread.Sleep(Demora);
             return 0;
         }
     }
