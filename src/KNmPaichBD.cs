@@ -15,7 +15,7 @@ namespace KNmPaichBD
     [ComVisible(true)]
     public interface IKNmPaich
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -42,8 +42,8 @@ namespace KNmPaichBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         /// <summary>
         /// Shown in place of the transport's own text when a call fails on timeout or connection
@@ -63,7 +63,7 @@ namespace KNmPaichBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror);
         }
@@ -71,13 +71,13 @@ namespace KNmPaichBD
         /// <summary>
         /// Keeps both values so that a reconnect can rebuild the same channel later.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             if (com != null)
                 ((IClientChannel)com).Abort();
-            var factory = new ServiceWrapper<IKNmPaichWCF>(valueA, valueB);
+            var factory = new ServiceWrapper<IKNmPaichWCF>(host, port);
             com = factory.Channel;
         }
 

@@ -7,17 +7,17 @@ using System.ServiceModel.Description;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Builds the channel to the application server: valueA is the server's host name, valueB its
-    /// TCP port, and the service's address ends in the contract's name.
+    /// Builds the channel to the application server at host and TCP port; the service's address
+    /// ends in the contract's name.
     /// </summary>
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name));
+                new EndpointAddress("net.tcp://" + host + ":" + port + "/" + typeof(T).Name));
             ObjectArraySerializerBehavior.Apply(factory.Endpoint);
             Channel = factory.CreateChannel();
         }
