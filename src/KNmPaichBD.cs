@@ -77,8 +77,7 @@ namespace KNmPaichBD
             g_port = port;
             if (com != null)
                 ((IClientChannel)com).Abort();
-            var factory = new ServiceWrapper<IKNmPaichWCF>(host, port);
-            com = factory.Channel;
+            com = new ServiceWrapper<IKNmPaichWCF>(host, port).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
@@ -139,7 +138,7 @@ namespace KNmPaichBD
             object[] pDataIN;
             // The contract takes object[], so a single value is wrapped. For example, an int 5
             // becomes { 5 }, and DBNull becomes { "" }.
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 pDataIN = (object[])Params;
             else
             {
@@ -316,8 +315,7 @@ namespace KNmPaichBD
                 // Stored before the call so that InicializaServer can replay this login after a
                 // reconnect, even if this attempt fails.
                 g_data_in = p_data_in;
-                object[] pDataIN = (object[])p_data_in;
-                int respuesta = com.ProgramLogin(pDataIN, out var pDataOUT, out p_txtError);
+                int respuesta = com.ProgramLogin((object[])p_data_in, out var pDataOUT, out p_txtError);
                 p_data_out = pDataOUT;
                 return respuesta;
             }
@@ -437,9 +435,7 @@ namespace KNmPaichBD
             {
                 // The cast is inside the try block, so a non-array argument is reported as a
                 // COMException through the general catch.
-                object[] arrayIN = (object[])pArrPrograma;
-
-                com.BuscarPathProgramaArreglo(arrayIN, pStParams, pStTipUsua, pStCodUsua, out object[] pDataOUT_obj);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out object[] pDataOUT_obj);
                 pDataOUT = pDataOUT_obj;
             }
             catch (FaultException e)
@@ -466,12 +462,7 @@ namespace KNmPaichBD
         {
             try
             {
-                object[] datoIN;
-                datoIN = (object[])pDataIN;
-
-                int respuesta = com.GenerarRMT(datoIN);
-
-                return respuesta;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException e)
             {
@@ -497,10 +488,7 @@ namespace KNmPaichBD
 
             try
             {
-                object[] datoIN;
-                datoIN = (object[])pDataIN;
-
-                com.AsignaEmpresa(datoIN);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException e)
             {
@@ -526,8 +514,7 @@ namespace KNmPaichBD
         {
             try
             {
-                object[] datoIN = (object[])pDataIN;
-                int respuesta = com.EjecutarSQL(datoIN, out object[] pDataOUT_obj, out pStError);
+                int respuesta = com.EjecutarSQL((object[])pDataIN, out object[] pDataOUT_obj, out pStError);
                 pDataOUT = pDataOUT_obj;
 
                 return respuesta;
@@ -538,11 +525,8 @@ namespace KNmPaichBD
             }
             catch (CommunicationException e)
             {
-                // datoIN from the try block is out of scope here, so the input is cast again
-                // before the single retry.
                 InicializaServer();
-                object[] datoIN = (object[])pDataIN;
-                int respuesta = com.EjecutarSQL(datoIN, out object[] pDataOUT_obj, out pStError);
+                int respuesta = com.EjecutarSQL((object[])pDataIN, out object[] pDataOUT_obj, out pStError);
                 pDataOUT = pDataOUT_obj;
                 return respuesta;
             }
